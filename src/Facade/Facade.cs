@@ -25,8 +25,6 @@ using Quest.Schema.Common.Interfaces.Scripting;
 using Quest.Schema.Common.Interfaces.Sources;
 using Quest.Schema.Common.Interfaces.Tree.Search;
 using Quest.Schema.Common.Interfaces.Viewer;
-using Quest.Schema.Common.Model;
-using Quest.Schema.Common.ModuleHelpers;
 using Quest.Shared;
 using Quest.Shared.DependencyInjection;
 using Quest.Shared.Processing;
@@ -516,9 +514,9 @@ namespace Quest.Schema.Common.Facade
                     currentCall.ThreadStarted -= OnThreadStarted;
                     currentCall.ThreadPercentChange -= OnThreadPercentChange;
                     currentCall.ThreadCompleted -= OnThreadCompleted;
+                    lastOperation = index == operationsCount - 1;
                     OnOperationCompleted(new OperationCompleteEventArgs<int>(index, operationResult, lastOperation, exception));
 
-                    lastOperation = index == operationsCount - 1;
                     if (result < operationResult)
                     {
                         result = operationResult;

@@ -29,7 +29,7 @@ namespace Quest.Schema.Common.Facade
             }
 
             if (!ReferenceEquals(workDatabases, null) && workDatabases.Count > 0) {
-                m_runMode = RunModes.Multi;
+                m_runMode = RunModes.MultiDatabaseRun;
 
                 m_workDatabases = new WorkDatabasesCollection(runContext.Platform, workDatabases.Count);
                 m_validWorkDatabaseIndexes = new List<int>(workDatabases.Count);
@@ -41,7 +41,7 @@ namespace Quest.Schema.Common.Facade
                     m_validWorkDatabaseIndexes.Add(kvp.Key);
                 }
             } else {
-                m_runMode = RunModes.Single;
+                m_runMode = RunModes.SingleDatabaseRun;
                 m_workDatabases = null;
             }
 

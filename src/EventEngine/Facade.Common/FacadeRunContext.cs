@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Quest.Schema.Common.Facade.Interfaces;
-using Quest.Schema.Common.Interfaces.Actions.Layers;
 using Quest.Schema.Common.Interfaces.Options;
 using Quest.Schema.Common.Interfaces.Scripting;
 using Quest.Schema.Common.Modules;

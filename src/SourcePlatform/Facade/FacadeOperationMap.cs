@@ -4,7 +4,6 @@ using Quest.Schema.Common.Facade.Interfaces;
 using Quest.Schema.Common.Facade.Interfaces.Operations;
 using Quest.Schema.Common.Facade.Interfaces.Operations.Base;
 using Quest.Schema.Common.Interfaces.Base;
-using Quest.Schema.Common.Interfaces.Uid;
 using Quest.Shared.Processing;
 using Quest.Shared.Processing.Threading;
 

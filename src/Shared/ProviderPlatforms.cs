@@ -1,0 +1,7 @@
+namespace Quest.Shared
+{
+    public enum ProviderPlatforms
+    {
+        SQLite
+    }
+}
