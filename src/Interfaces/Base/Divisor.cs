@@ -1,8 +1,5 @@
 namespace Quest.Schema.Common.Interfaces.Base
 {
-    /// <summary>
-    /// The dialect a model is written in; models of one dialect share one instance.
-    /// </summary>
     public sealed class Divisor
     {
         readonly string m_name;

@@ -12,9 +12,6 @@ namespace Quest.Schema.Common.Interfaces.Model
         IEnumerable<Message> LoadMessages { get; }
     }
 
-    /// <summary>
-    /// Models by slot number; slot 0 holds the result model.
-    /// </summary>
     public sealed class SourceModelCollection : Dictionary<int, ISingleModel>
     {
         public SourceModelCollection()

@@ -36,9 +36,6 @@ namespace Quest.Schema.Common.Interfaces.OnionMechanism
         public static readonly OnionInfo ScriptContainer = new OnionInfo("ScriptContainer");
     }
 
-    /// <summary>
-    /// A stack of layers, one a module run; a value is read from the highest layer that holds it.
-    /// </summary>
     public sealed class OnionContainer
     {
         readonly List<Layer> m_layers = new List<Layer>();
@@ -68,9 +65,6 @@ namespace Quest.Schema.Common.Interfaces.OnionMechanism
             Add(layer);
         }
 
-        /// <summary>
-        /// Removes the highest layer of the module and every layer above it.
-        /// </summary>
         public void RemoveModule(ModuleInfo info)
         {
             int index = m_layers.FindLastIndex(layer => ReferenceEquals(layer.Module, info));

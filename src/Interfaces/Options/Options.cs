@@ -13,7 +13,7 @@ namespace Quest.Schema.Common.Interfaces.Options
 
         readonly T m_defaultValue;
 
-        public OptionInfo(string name, T defaultValue)
+        public OptionInfo(string name, T defaultValue = default(T))
         {
             m_name = name;
             m_defaultValue = defaultValue;
@@ -40,9 +40,6 @@ namespace Quest.Schema.Common.Interfaces.Options
         OnlyReadOnly
     }
 
-    /// <summary>
-    /// The values set by name; an option not set reads as its default value.
-    /// </summary>
     public sealed class OptionsStorage
     {
         readonly Dictionary<string, object> m_values = new Dictionary<string, object>();
@@ -62,9 +59,6 @@ namespace Quest.Schema.Common.Interfaces.Options
             m_values[option.Name] = value;
         }
 
-        /// <summary>
-        /// Copy takes every value of <paramref name="other"/>; OnlyReadOnly only those this storage has not set.
-        /// </summary>
         public void Apply(OptionsStorage other, ApplyConfig config)
         {
             if (ReferenceEquals(other, null))
@@ -95,26 +89,26 @@ namespace Quest.Schema.Common.Interfaces.Options
         {
             public static class DirectSet
             {
-                public static readonly OptionInfo<SourceInfoCollection> Sources = new OptionInfo<SourceInfoCollection>("Sources", null);
-                public static readonly OptionInfo<MappingTable<string>> MappingTable = new OptionInfo<MappingTable<string>>("MappingTable", null);
-                public static readonly OptionInfo<SelectedObjectCollection> SelectedObjects = new OptionInfo<SelectedObjectCollection>("SelectedObjects", null);
+                public static readonly OptionInfo<SourceInfoCollection> Sources = new OptionInfo<SourceInfoCollection>("Sources");
+                public static readonly OptionInfo<MappingTable<string>> MappingTable = new OptionInfo<MappingTable<string>>("MappingTable");
+                public static readonly OptionInfo<SelectedObjectCollection> SelectedObjects = new OptionInfo<SelectedObjectCollection>("SelectedObjects");
             }
 
             public static class SourcesLoader
             {
-                public static readonly OptionInfo<MultiThreadingOptions> ThreadingOptions = new OptionInfo<MultiThreadingOptions>("SourcesLoader.ThreadingOptions", null);
-                public static readonly OptionInfo<bool> NeedMerge = new OptionInfo<bool>("SourcesLoader.NeedMerge", false);
+                public static readonly OptionInfo<MultiThreadingOptions> ThreadingOptions = new OptionInfo<MultiThreadingOptions>("SourcesLoader.ThreadingOptions");
+                public static readonly OptionInfo<bool> NeedMerge = new OptionInfo<bool>("SourcesLoader.NeedMerge");
             }
 
             public static class Depends
             {
-                public static readonly OptionInfo<bool> CalculateDependsForAllAtOnce = new OptionInfo<bool>("Depends.CalculateDependsForAllAtOnce", false);
-                public static readonly OptionInfo<OptionsStorage> Options = new OptionInfo<OptionsStorage>("Depends.Options", null);
+                public static readonly OptionInfo<bool> CalculateDependsForAllAtOnce = new OptionInfo<bool>("Depends.CalculateDependsForAllAtOnce");
+                public static readonly OptionInfo<OptionsStorage> Options = new OptionInfo<OptionsStorage>("Depends.Options");
             }
 
             public static class PairModelDepends
             {
-                public static readonly OptionInfo<bool> CalculateDependsForAllAtOnce = new OptionInfo<bool>("PairModelDepends.CalculateDependsForAllAtOnce", false);
+                public static readonly OptionInfo<bool> CalculateDependsForAllAtOnce = new OptionInfo<bool>("PairModelDepends.CalculateDependsForAllAtOnce");
             }
         }
 
@@ -122,7 +116,7 @@ namespace Quest.Schema.Common.Interfaces.Options
         {
             public static class Sync
             {
-                public static readonly OptionInfo<string> GenerationFilePath = new OptionInfo<string>("Sync.GenerationFilePath", null);
+                public static readonly OptionInfo<string> GenerationFilePath = new OptionInfo<string>("Sync.GenerationFilePath");
             }
         }
 
@@ -130,8 +124,8 @@ namespace Quest.Schema.Common.Interfaces.Options
         {
             public static class RunScript
             {
-                public static readonly OptionInfo<bool> UseTransaction = new OptionInfo<bool>("RunScript.UseTransaction", false);
-                public static readonly OptionInfo<bool> IgnoreInvalidObjects = new OptionInfo<bool>("RunScript.IgnoreInvalidObjects", false);
+                public static readonly OptionInfo<bool> UseTransaction = new OptionInfo<bool>("RunScript.UseTransaction");
+                public static readonly OptionInfo<bool> IgnoreInvalidObjects = new OptionInfo<bool>("RunScript.IgnoreInvalidObjects");
             }
         }
     }

@@ -64,9 +64,6 @@ namespace Quest.Schema.Common.Interfaces.Sources
         }
     }
 
-    /// <summary>
-    /// The sources of a run; a source added without a slot gets the next one, slots from 1.
-    /// </summary>
     public sealed class SourceInfoCollection : IEnumerable<SourceInfo>
     {
         readonly List<SourceInfo> m_sources = new List<SourceInfo>();

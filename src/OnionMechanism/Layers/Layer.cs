@@ -4,9 +4,6 @@ using Quest.Schema.Common.Modules;
 
 namespace Quest.Schema.Common.OnionMechanism.Layers
 {
-    /// <summary>
-    /// What one module run put into the onion container, by info name.
-    /// </summary>
     public sealed class Layer : Dictionary<string, object>
     {
         readonly ModuleInfo m_module;

@@ -69,18 +69,12 @@ namespace Quest.Shared.Processing
 
         public void SetPercent(int percent)
         {
-            foreach (var callback in m_callbacks)
-            {
-                callback.SetPercent(percent);
-            }
+            Array.ForEach(m_callbacks, callback => callback.SetPercent(percent));
         }
 
         public void EndProcess()
         {
-            foreach (var callback in m_callbacks)
-            {
-                callback.EndProcess();
-            }
+            Array.ForEach(m_callbacks, callback => callback.EndProcess());
         }
     }
 
@@ -90,13 +84,8 @@ namespace Quest.Shared.Processing
         ProcessesOnly
     }
 
-    /// <summary>
-    /// Splits the 0-100 of its parent into weighted processes; a Primary one also ends its parent.
-    /// </summary>
     public sealed class MultiProcess
     {
-        readonly MultiProcessTypes m_type;
-
         readonly ICallBack m_parent;
 
         List<int> m_weights = new List<int>();
@@ -106,7 +95,6 @@ namespace Quest.Shared.Processing
         public MultiProcess(MultiProcessTypes type, ICallBack parent)
         {
             CallBack.InitCallBack(ref parent);
-            m_type = type;
             m_parent = parent;
         }
 
@@ -142,44 +130,40 @@ namespace Quest.Shared.Processing
         public void EndProcess()
         {
             m_parent.SetPercent(100);
-            if (m_type == MultiProcessTypes.Primary)
+        }
+    }
+
+    internal sealed class ProcessCallBack : ICallBack
+    {
+        readonly ICallBack m_parent;
+
+        readonly int m_start;
+
+        readonly int m_share;
+
+        public ProcessCallBack(ICallBack parent, int start, int share)
+        {
+            m_parent = parent;
+            m_start = start;
+            m_share = share;
+        }
+
+        public bool IsAborted
+        {
+            get { return m_parent.IsAborted; }
+        }
+
+        public void SetPercent(int percent)
+        {
+            if (m_share > 0)
             {
-                m_parent.EndProcess();
+                m_parent.SetPercent(m_start + m_share * percent / 100);
             }
         }
 
-        sealed class ProcessCallBack : ICallBack
+        public void EndProcess()
         {
-            readonly ICallBack m_parent;
-
-            readonly int m_start;
-
-            readonly int m_share;
-
-            public ProcessCallBack(ICallBack parent, int start, int share)
-            {
-                m_parent = parent;
-                m_start = start;
-                m_share = share;
-            }
-
-            public bool IsAborted
-            {
-                get { return m_parent.IsAborted; }
-            }
-
-            public void SetPercent(int percent)
-            {
-                if (m_share > 0)
-                {
-                    m_parent.SetPercent(m_start + m_share * percent / 100);
-                }
-            }
-
-            public void EndProcess()
-            {
-                SetPercent(100);
-            }
+            SetPercent(100);
         }
     }
 

@@ -3,9 +3,6 @@ using System.Linq;
 
 namespace Quest.Schema.Common.Interfaces.Tree.Search
 {
-    /// <summary>
-    /// The path of an object in the schema tree, equal to any path of the same levels.
-    /// </summary>
     public sealed class SearchLevels<T> : List<T>
     {
         public SearchLevels(int capacity)
@@ -31,12 +28,7 @@ namespace Quest.Schema.Common.Interfaces.Tree.Search
 
         public override int GetHashCode()
         {
-            int hash = 0;
-            foreach (var level in this)
-            {
-                hash = hash * 31 + EqualityComparer<T>.Default.GetHashCode(level);
-            }
-            return hash;
+            return this.Aggregate(0, (hash, level) => hash * 31 + level.GetHashCode());
         }
     }
 }

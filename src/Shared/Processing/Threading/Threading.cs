@@ -97,50 +97,24 @@ namespace Quest.Shared.Processing.Threading
 
         internal void OnThreadStarted(T key)
         {
-            var handler = ThreadStarted;
-            if (!ReferenceEquals(handler, null))
-            {
-                handler(this, new ThreadEventArgs<T>(key));
-            }
-        }
-
-        internal void OnThreadPercentChange(T key, int percent)
-        {
-            var handler = ThreadPercentChange;
-            if (!ReferenceEquals(handler, null))
-            {
-                handler(this, new MultiThreadingEventArgs<T, int>(key, percent));
-            }
+            Raise(ThreadStarted, new ThreadEventArgs<T>(key));
         }
 
         internal void OnThreadCompleted(T key, Exception exception)
         {
-            var handler = ThreadCompleted;
+            Raise(ThreadPercentChange, new MultiThreadingEventArgs<T, int>(key, 100));
+            Raise(ThreadCompleted, new ThreadCompleteEventArgs<T>(key, exception));
+        }
+
+        void Raise<TArgs>(EventHandler<TArgs> handler, TArgs e)
+        {
             if (!ReferenceEquals(handler, null))
             {
-                handler(this, new ThreadCompleteEventArgs<T>(key, exception));
+                handler(this, e);
             }
         }
     }
 
-    public sealed class ThreadPoolManagerResult<T>
-    {
-        readonly IDictionary<T, Exception> m_exceptionTable;
-
-        public ThreadPoolManagerResult(IDictionary<T, Exception> exceptionTable)
-        {
-            m_exceptionTable = exceptionTable;
-        }
-
-        public IDictionary<T, Exception> ExceptionTable
-        {
-            get { return m_exceptionTable; }
-        }
-    }
-
-    /// <summary>
-    /// Runs keyed processes at most a given count at once and collects what each one threw.
-    /// </summary>
     public sealed class ThreadPoolManager<T>
     {
         readonly ICallBack m_callback;
@@ -150,6 +124,8 @@ namespace Quest.Shared.Processing.Threading
         bool m_calcPercents;
 
         bool m_allowCancelation;
+
+        Dictionary<T, Exception> m_exceptionTable;
 
         public ThreadPoolManager(int capacity, ICallBack callback)
         {
@@ -169,14 +145,21 @@ namespace Quest.Shared.Processing.Threading
             set { m_allowCancelation = value; }
         }
 
+        public IDictionary<T, Exception> ExceptionTable
+        {
+            get { return m_exceptionTable; }
+        }
+
         public void AddProcess(T key, Action<ICallBack> process)
         {
             m_processes.Add(new KeyValuePair<T, Action<ICallBack>>(key, process));
         }
 
-        public ThreadPoolManagerResult<T> Run(int threads)
+        // The manager is the result: its ExceptionTable holds what each key threw.
+        public ThreadPoolManager<T> Run(int threads)
         {
             var exceptions = new Dictionary<T, Exception>();
+            m_exceptionTable = exceptions;
             var events = m_callback as ThreadPoolManagerCallBack<T>;
             int done = 0;
             Parallel.ForEach(m_processes, new ParallelOptions { MaxDegreeOfParallelism = threads }, process =>
@@ -192,7 +175,7 @@ namespace Quest.Shared.Processing.Threading
                 }
                 try
                 {
-                    process.Value(new ProcessCallBack(m_callback, events, process.Key));
+                    process.Value(new ProcessCallBack(m_callback, 0, 0));
                 }
                 catch (Exception ex)
                 {
@@ -212,41 +195,7 @@ namespace Quest.Shared.Processing.Threading
                     m_callback.SetPercent(count * 100 / m_processes.Count);
                 }
             });
-            return new ThreadPoolManagerResult<T>(exceptions);
-        }
-
-        sealed class ProcessCallBack : ICallBack
-        {
-            readonly ICallBack m_parent;
-
-            readonly ThreadPoolManagerCallBack<T> m_events;
-
-            readonly T m_key;
-
-            public ProcessCallBack(ICallBack parent, ThreadPoolManagerCallBack<T> events, T key)
-            {
-                m_parent = parent;
-                m_events = events;
-                m_key = key;
-            }
-
-            public bool IsAborted
-            {
-                get { return m_parent.IsAborted; }
-            }
-
-            public void SetPercent(int percent)
-            {
-                if (!ReferenceEquals(m_events, null))
-                {
-                    m_events.OnThreadPercentChange(m_key, percent);
-                }
-            }
-
-            public void EndProcess()
-            {
-                SetPercent(100);
-            }
+            return this;
         }
     }
 }

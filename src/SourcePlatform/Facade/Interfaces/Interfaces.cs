@@ -72,9 +72,6 @@ namespace Quest.Schema.Common.Facade.Interfaces
 
     public class CommonOperationsService
     {
-        /// <summary>
-        /// Runs the script, in a transaction that a failure rolls back when UseTransaction is set.
-        /// </summary>
         public void RunScript(ICallBack callback, IScriptRunner conn, ScriptTextStorage script, OptionsStorage options)
         {
             bool useTransaction = options.Get(CommonOptions.CommonOperations.RunScript.UseTransaction);

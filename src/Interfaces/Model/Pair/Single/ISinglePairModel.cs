@@ -9,6 +9,6 @@ namespace Quest.Schema.Common.Interfaces.Model.Pair.Single
 
         ISingleModel Target { get; }
 
-        IEnumerable<Message> Messages { get; }
+        IList<Message> Messages { get; }
     }
 }

@@ -61,25 +61,14 @@ namespace Quest.Schema.Common.Facade.Interfaces.MultiTarget
 
     public sealed class OperationResult
     {
-        readonly int m_index;
-
         readonly ResultValue m_result;
-
-        readonly DateTime m_time;
 
         readonly Exception m_exception;
 
         public OperationResult(int index, ResultValue result, DateTime time, Exception exception)
         {
-            m_index = index;
             m_result = result;
-            m_time = time;
             m_exception = exception;
-        }
-
-        public int Index
-        {
-            get { return m_index; }
         }
 
         public ResultValue Result
@@ -87,19 +76,11 @@ namespace Quest.Schema.Common.Facade.Interfaces.MultiTarget
             get { return m_result; }
         }
 
-        public DateTime Time
-        {
-            get { return m_time; }
-        }
-
         public Exception Exception
         {
             get { return m_exception; }
         }
 
-        /// <summary>
-        /// The worst result, but PartialFailure where some databases failed and others did not.
-        /// </summary>
         public static ResultValue GetResultFromOperationResultCollection(IEnumerable<OperationResult> results)
         {
             var worst = ResultValue.Success;

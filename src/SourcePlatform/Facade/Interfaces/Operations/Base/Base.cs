@@ -1,5 +1,3 @@
-using Quest.Schema.Common.Facade.Interfaces.Operations;
-
 namespace Quest.Schema.Common.Facade.Interfaces.Operations.Base
 {
     public abstract class Arguments
