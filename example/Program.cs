@@ -28,7 +28,7 @@ namespace Quest.Schema.Example
                 new Operation(CommonOperations.Compare, new CompareArguments(platform)),
                 new Operation(CommonOperations.MakeSyncScript, new MakeSyncScriptArguments(platform))
             });
-            Console.WriteLine("{0} {1}", compare.Result, compare.Exception);
+            Console.WriteLine("compare: {0} {1}", compare.Result, compare.Exception);
             foreach (var record in facade.GetCompareMessages())
             {
                 Console.WriteLine("  {0}: {1}", record.Message.Info.Type, record.Message.Info.Text);

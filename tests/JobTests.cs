@@ -13,7 +13,6 @@ using Quest.Schema.Common.Interfaces.OnionMechanism;
 using Quest.Schema.Common.Interfaces.Options;
 using Quest.Schema.Common.Interfaces.Scripting;
 using Quest.Schema.Common.Interfaces.Sources;
-using Quest.Schema.Common.Interfaces.Tree.Search;
 using Quest.Schema.Common.OnionMechanism;
 using Quest.Schema.Common.OnionMechanism.Layers;
 using Quest.Schema.SQLite;
@@ -66,7 +65,7 @@ namespace Quest.Schema.Tests
             return database.ReadSchema().Select(o => o.Sql).OrderBy(sql => sql);
         }
 
-        static IEnumerable<string> Names(IEnumerable<SearchLevels<string>> objects)
+        static IEnumerable<string> Names(IEnumerable<IEnumerable<string>> objects)
         {
             return objects.Select(o => string.Join(" ", o));
         }

@@ -65,6 +65,7 @@ namespace Quest.Schema.Common.Interfaces.OnionMechanism
             Add(layer);
         }
 
+        // Removes the highest layer of the module and every layer above it.
         public void RemoveModule(ModuleInfo info)
         {
             int index = m_layers.FindLastIndex(layer => ReferenceEquals(layer.Module, info));

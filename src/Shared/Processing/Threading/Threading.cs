@@ -158,8 +158,7 @@ namespace Quest.Shared.Processing.Threading
         // The manager is the result: its ExceptionTable holds what each key threw.
         public ThreadPoolManager<T> Run(int threads)
         {
-            var exceptions = new Dictionary<T, Exception>();
-            m_exceptionTable = exceptions;
+            m_exceptionTable = new Dictionary<T, Exception>();
             var events = m_callback as ThreadPoolManagerCallBack<T>;
             int done = 0;
             Parallel.ForEach(m_processes, new ParallelOptions { MaxDegreeOfParallelism = threads }, process =>
@@ -180,9 +179,9 @@ namespace Quest.Shared.Processing.Threading
                 catch (Exception ex)
                 {
                     exception = ex;
-                    lock (exceptions)
+                    lock (m_exceptionTable)
                     {
-                        exceptions.Add(process.Key, ex);
+                        m_exceptionTable.Add(process.Key, ex);
                     }
                 }
                 if (!ReferenceEquals(events, null))

@@ -81,6 +81,7 @@ namespace Quest.Schema.Common.Facade.Interfaces.MultiTarget
             get { return m_exception; }
         }
 
+        // The worst result, but PartialFailure where some databases failed and others did not.
         public static ResultValue GetResultFromOperationResultCollection(IEnumerable<OperationResult> results)
         {
             var worst = ResultValue.Success;
