@@ -52,19 +52,19 @@ namespace Quest.Schema.Common.Facade
             {
                 throw new ArgumentException("Can't work with empty queue", "queue");
             }
-            var invalidWorkDatabaseEnumeration = false;
+            var needMultiDatabaseRun = false;
             foreach (var operation in queue)
             {
-                invalidWorkDatabaseEnumeration |= operation.Info.Content.IsMultiDatabaseOperation;
-                if (invalidWorkDatabaseEnumeration)
+                needMultiDatabaseRun |= operation.Info.Content.IsMultiDatabaseOperation;
+                if (needMultiDatabaseRun)
                 {
                     break;
                 }
             }
-            if (invalidWorkDatabaseEnumeration)
+            if (needMultiDatabaseRun)
             {
-                var threadSafeWorkDatabaseEnumeratable = !ReferenceEquals(workDatabases, null) && workDatabases.Count != 0;
-                if (!threadSafeWorkDatabaseEnumeratable)
+                var hasWorkDatabases = !ReferenceEquals(workDatabases, null) && workDatabases.Count != 0;
+                if (!hasWorkDatabases)
                 {
                     throw new ArgumentException("Can't be null or have no elements for this queue of operations.", "workDatabases");
                 }
@@ -472,16 +472,16 @@ namespace Quest.Schema.Common.Facade
                 var index = -1;
                 if (ReferenceEquals(workDatabases, null))
                 {
-                    var needMultidatabaseRun = false;
+                    var needMultiDatabaseRun = false;
                     foreach (var operation in ops)
                     {
                         if (operation.Info.Content.IsMultiDatabaseOperation)
                         {
-                            needMultidatabaseRun = true;
+                            needMultiDatabaseRun = true;
                             break;
                         }
                     }
-                    if (needMultidatabaseRun)
+                    if (needMultiDatabaseRun)
                     {
                         var sources = m_context.Container.GetHigherValue<SourceInfoCollection>(OnionInfos.Sources);
                         if (!(ReferenceEquals(sources, null) || ReferenceEquals(sources.Target, null) || sources.Target.Type != SourceInfoTypes.Connection))
@@ -540,16 +540,16 @@ namespace Quest.Schema.Common.Facade
 
         private ISingleModel GetModel(FacadeModel model)
         {
-            var divisor        = Context.Container.GetHigherValue<SourceInfoCollection>(OnionInfos.Sources);
+            var sources        = Context.Container.GetHigherValue<SourceInfoCollection>(OnionInfos.Sources);
             var modelStorage   = Context.Container.GetHigherValue<SourceModelCollection>(OnionInfos.Models);
             ISingleModel result;
             switch (model)
             {
                 case FacadeModel.Source:
-                    modelStorage.TryGetValue(divisor.SourceSlotNumber.Value, out result);
+                    modelStorage.TryGetValue(sources.SourceSlotNumber.Value, out result);
                     break;
                 case FacadeModel.Target:
-                    modelStorage.TryGetValue(divisor.TargetSlotNumber.Value, out result);
+                    modelStorage.TryGetValue(sources.TargetSlotNumber.Value, out result);
                     break;
                 case FacadeModel.Result:
                     modelStorage.TryGetValue(0, out result);
