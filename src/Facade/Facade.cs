@@ -260,10 +260,8 @@ namespace Quest.Schema.Common.Facade
                 var point    = script.Storage.GetPointByOffset(location.Offset);
                 container.Add(point, list);
             }
-            {
-                var factory = new MessageRecordFactory<ScriptPoint>();
-                return factory.GetMessages(container);
-            }
+            var factory = new MessageRecordFactory<ScriptPoint>();
+            return factory.GetMessages(container);
         }
 
         /// <summary>
@@ -301,20 +299,18 @@ namespace Quest.Schema.Common.Facade
                     overview.Add(type, 0);
                 }
             }
+            var messages = Context.Container.GetHigherValue<IMessageContainer<int>>(OnionInfos.ActionMessages);
+            if (!ReferenceEquals(messages, null))
             {
-                var messages = Context.Container.GetHigherValue<IMessageContainer<int>>(OnionInfos.ActionMessages);
-                if (!ReferenceEquals(messages, null))
+                foreach (var list in messages)
                 {
-                    foreach (var list in messages)
+                    foreach (var message in list)
                     {
-                        foreach (var message in list)
-                        {
-                            overview[message.Info.Type] = overview[message.Info.Type] + 1;
-                        }
+                        overview[message.Info.Type] = overview[message.Info.Type] + 1;
                     }
                 }
-                return overview;
             }
+            return overview;
         }
 
         /// <summary>
@@ -323,8 +319,7 @@ namespace Quest.Schema.Common.Facade
         /// <value>The mapping table.</value>
         public MappingTable<string> GetMappingTable()
         {
-            var result = Context.Container.GetHigherValue<MappingTable<string>>(OnionInfos.MappingTable);
-            return result;
+            return Context.Container.GetHigherValue<MappingTable<string>>(OnionInfos.MappingTable);
         }
 
         /// <summary>
@@ -380,8 +375,7 @@ namespace Quest.Schema.Common.Facade
             var input  = GetModel(model);
             if (!ReferenceEquals(input, null))
             {
-                var result = new SingleModelViewManager(input, Platform) {Template = DIContainer.Get<SchemaViewerService>().DefaultTemplates.Model};
-                return result;
+                return new SingleModelViewManager(input, Platform) {Template = DIContainer.Get<SchemaViewerService>().DefaultTemplates.Model};
             }
             return null;
         }
@@ -397,8 +391,7 @@ namespace Quest.Schema.Common.Facade
             if (!ReferenceEquals(input, null))
             {
                 var divisor = ddlScriptView == PairModelDDLScriptViews.Source ? input.Target.Divisor : null;
-                var result = new SinglePairModelViewManager(input, Platform, divisor) { Template = DIContainer.Get<SchemaViewerService>().DefaultTemplates.PairModel };
-                return result;
+                return new SinglePairModelViewManager(input, Platform, divisor) { Template = DIContainer.Get<SchemaViewerService>().DefaultTemplates.PairModel };
             }
             return null;
         }
@@ -417,8 +410,7 @@ namespace Quest.Schema.Common.Facade
             var input = Context.Container.GetHigherValue<IMultiPairModel>(OnionInfos.MultiPairModel);
             if (!ReferenceEquals(input, null))
             {
-                var result = new MultiPairModelViewManager(input, Platform, null) { Template = DIContainer.Get<SchemaViewerService>().DefaultTemplates.PairModel };
-                return result;
+                return new MultiPairModelViewManager(input, Platform, null) { Template = DIContainer.Get<SchemaViewerService>().DefaultTemplates.PairModel };
             }
             return null;
         }
@@ -458,7 +450,7 @@ namespace Quest.Schema.Common.Facade
             {
                 var ops = queue.ToList();
                 OnQueueStarted(new QueueStartedEventArgs());
-                var operationsCount = ops.Count();
+                var operationsCount = ops.Count;
                 var process = new MultiProcess(MultiProcessTypes.Primary, callback);
                 process.InitProcessList(operationsCount);
                 foreach (var operation in ops)
@@ -466,7 +458,7 @@ namespace Quest.Schema.Common.Facade
                     process.AddProcess(operation.ProcessWeight);
                 }
 
-                ResultValue result = 0;
+                ResultValue result = ResultValue.Success;
                 Exception exception = null;
 
                 var index = -1;

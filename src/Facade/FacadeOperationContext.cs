@@ -86,12 +86,10 @@ namespace Quest.Schema.Common.Facade
                 callback = new MultiCallBack(new[] { callback });
             }
 
-            var threadPool = new ThreadPoolManager<T>(capacityThreads, callback) {
+            return new ThreadPoolManager<T>(capacityThreads, callback) {
                 CalcPercents = true,
                 AllowCancelation = true
             };
-
-            return threadPool;
         }
 
         public override void RunThreadManager<T>(ThreadPoolManager<T> threadManager)
