@@ -73,7 +73,7 @@ namespace Quest.Schema.Common.Facade
 
         #endregion
 
-        #region nested type: OperationRunner
+        #region nested type: OperationRunner<T>
 
         private sealed class OperationRunner<T> : OperationRunner
             where T : Arguments
